@@ -290,6 +290,10 @@ public class MapBuilder : MonoBehaviour
         // The held next tile goes back into the queue so buildInitialRoad lays it out again and
         // nothing goes missing.
         tiles.Enqueue(nextTile);
+        // Holes blown in the kept tiles are filled again, as pushTile does for pooled tiles.
+        foreach (Tile tile in tiles)
+            foreach (Transform block in tile.transforms)
+                block.gameObject.SetActive(true);
 
         buildInitialRoad();
 

@@ -133,8 +133,8 @@ public class Player : MonoBehaviour
                 }
             }
 
-            // Rubies and humps straight ahead end the run, unless the player is on a handrail.
-            if (!isFalling && Physics.Linecast(transform.position, transform.TransformPoint(Vector3.forward * 0.45f), 1 << 10 | 1 << 9))
+            // Humps straight ahead end the run, unless the player is on a handrail.
+            if (!isFalling && Physics.Linecast(transform.position, transform.TransformPoint(Vector3.forward * 0.45f), 1 << 9))
             {
                 if (hit.collider == null || hit.collider.gameObject.layer != 8)
                     startGameOver();
