@@ -10,7 +10,6 @@ using UnityEngine.UI;
 public class Scene
 {
     public readonly Player player;
-    public readonly MapBuilder map;
     public readonly Text score, finalScore, bestScore;
     public readonly AudioSource audio;
 
@@ -37,7 +36,7 @@ public class Scene
 
         GameObject mapObject = new GameObject("Map");
         ObjectsPool pool = mapObject.AddComponent<ObjectsPool>();
-        map = mapObject.AddComponent<MapBuilder>();
+        MapBuilder map = mapObject.AddComponent<MapBuilder>();
         Set(pool, "tilePrefab", tile, "dustPrefab", dust,
             "humpPrefab", Box("hump", prefabs, 9, Vector3.zero, new Vector3(1, 1.4f, 1)),
             "handrailPrefab", Box("handrail", prefabs, 8, new Vector3(0, 0.33f, 0), new Vector3(0.2f, 0.66f, 1)),

@@ -257,7 +257,7 @@ public class GameTests
     }
 
     [Fact]
-    public void TilesCollapseOneAndAHalfUnitsBehindOnEveryHeading()
+    public void SideLegTilesCollapseOneAndAHalfUnitsBehindThePlayer()
     {
         Scene s = Begin(2);
         s.Tap();
