@@ -171,6 +171,12 @@ public class Scene
             $"music={(audio.isPlaying ? "on" : "off")} sounds=[{sounds}] pos={player.transform.position} heading={Heading}";
     }
 
+    /// <summary>What a linecast straight down at a point of the road finds, or null.</summary>
+    public static Transform Under(float x, float z)
+    {
+        return Physics.Linecast(new Vector3(x, 3, z), new Vector3(x, -1, z), out RaycastHit hit) ? hit.collider.transform : null;
+    }
+
     /// <summary>
     /// The road from the top, turned with the player's heading: rows from 10 ahead to 1 behind, five
     /// lanes each side, each cell found by a linecast straight down.
@@ -188,10 +194,8 @@ public class Scene
                 float x = MathF.Round(p.x + cell.x), z = MathF.Round(p.z + cell.z);
                 if (ahead == 0 && side == 0)
                     rows.Append('@');
-                else if (Physics.Linecast(new Vector3(x, 3, z), new Vector3(x, -1, z), out RaycastHit hit))
-                    rows.Append(hit.collider.gameObject.layer switch { 9 => 'o', 8 => '=', 10 => '*', _ => '#' });
                 else
-                    rows.Append('.');
+                    rows.Append(Under(x, z)?.gameObject.layer switch { null => '.', 9 => 'o', 8 => '=', 10 => '*', _ => '#' });
             }
             rows.AppendLine();
         }

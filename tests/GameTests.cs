@@ -18,12 +18,6 @@ public class GameTests
         return new Scene();
     }
 
-    /// <summary>What a look straight down at a point finds, or null.</summary>
-    static Transform Under(float x, float z)
-    {
-        return Physics.Linecast(new Vector3(x, 3, z), new Vector3(x, -1, z), out RaycastHit hit) ? hit.collider.transform : null;
-    }
-
     static Vector3 Ahead(Scene s, float distance)
     {
         return s.player.transform.position + Quaternion.Euler(0, s.player.targetYAngle, 0) * Vector3.forward * distance;
@@ -36,7 +30,7 @@ public class GameTests
         for (int frame = 0; frame < seconds * 60 && !s.bestScore.gameObject.active; frame++)
         {
             Vector3 ahead = Ahead(s, 2);
-            if (s.player.isPlaying && Under(ahead.x, ahead.z) == null)
+            if (s.player.isPlaying && Scene.Under(ahead.x, ahead.z) == null)
             {
                 taps.Add(s.player.transform.position);
                 s.Tap();
@@ -88,8 +82,8 @@ public class GameTests
     {
         Scene s = Begin(18);
         for (int z = -7; z <= 2; z++)
-            Assert.All(new[] { -1, 0, 1 }, x => Assert.NotNull(Under(x, z)));
-        Assert.Null(Under(0, -8));
+            Assert.All(new[] { -1, 0, 1 }, x => Assert.NotNull(Scene.Under(x, z)));
+        Assert.Null(Scene.Under(0, -8));
         s.Tap();
         List<Vector3> taps = Drive(s, 20);
         Assert.True(s.player.isPlaying);
@@ -100,7 +94,7 @@ public class GameTests
     public void Job03_PassedTileFallsWithParticlesAndReturnsToThePoolASecondLater()
     {
         Scene s = Begin(2);
-        Tile tile = Under(0, -7).parent.GetComponent<Tile>();
+        Tile tile = Scene.Under(0, -7).parent.GetComponent<Tile>();
         s.Tap();
         while (tile.transforms[0].position.y == -0.5f)
             Engine.Frame();
@@ -156,7 +150,7 @@ public class GameTests
         Assert.False(s.player.isPlaying);
         Assert.Equal(0, s.player.transform.position.y, 2);
         Vector3 ahead = Ahead(s, 1);
-        Assert.Equal(9, Under(ahead.x, ahead.z).gameObject.layer);
+        Assert.Equal(9, Scene.Under(ahead.x, ahead.z).gameObject.layer);
     }
 
     [Fact]
@@ -265,7 +259,7 @@ public class GameTests
         s.Tap();
         foreach (float x in new[] { -3f, -4f })
         {
-            Transform block = Under(x, 18);
+            Transform block = Scene.Under(x, 18);
             while (block.position.y == -0.5f)
                 Engine.Frame();
             Assert.InRange(x - s.player.transform.position.x, 1.5f, 1.6f);
@@ -332,7 +326,7 @@ public class GameTests
         Drive(s, 30);
         s.Wait(1);
         for (int z = -7; z <= 2; z++)
-            Assert.All(new[] { -1, 0, 1 }, x => Assert.NotNull(Under(x, z)));
+            Assert.All(new[] { -1, 0, 1 }, x => Assert.NotNull(Scene.Under(x, z)));
     }
 
     [Fact]
@@ -344,7 +338,7 @@ public class GameTests
         s.Swipe("up");
         s.Wait(0.5f);
         Assert.Equal(0.66f, s.player.transform.position.y);
-        Assert.Equal(8, Under(0, s.player.transform.position.z).gameObject.layer);
+        Assert.Equal(8, Scene.Under(0, s.player.transform.position.z).gameObject.layer);
         s.Wait(3);
         Assert.Equal("3", s.score.text);
     }

@@ -84,8 +84,7 @@ namespace UnityEngine
 
         static GameObject Copy(GameObject source, Dictionary<Object, Object> copies)
         {
-            GameObject copy = new GameObject(source.name) { layer = source.layer, isStatic = source.isStatic };
-            copy.active = source.active;
+            GameObject copy = new GameObject(source.name) { layer = source.layer, isStatic = source.isStatic, active = source.active };
             copies[source] = copy;
             copies[source.transform] = copy.transform;
             copy.transform.localPosition = source.transform.localPosition;
