@@ -35,7 +35,10 @@ public class AudioController : MonoBehaviour
 
 	void OnApplicationPause(bool pause)
     {
-		source.Pause();
+		if (pause)
+			source.Pause();
+		else
+			source.UnPause();
     }
 	#endif
 }

@@ -60,7 +60,7 @@ public class MapBuilder : MonoBehaviour
 
     /// <summary>
     /// On restart the queue still holds the tiles not yet collapsed. They are laid out again from z
-    /// = -7 and the loop counter skips ahead by their number. With 4 kept tiles, i becomes 3 and 6
+    /// = -7 and the loop counter skips ahead by their number. With 4 kept tiles, i becomes 4 and 6
     /// new tiles follow, giving 10 in all.
     /// </summary>
     private void buildInitialRoad()
@@ -71,7 +71,7 @@ public class MapBuilder : MonoBehaviour
             // this block is skipped.
             if (i == 0 && tiles.Count > 0)
             {
-                i = tiles.Count - 1;
+                i = tiles.Count;
                 // Rotating the whole queue once keeps its order while placing every tile.
                 for (int j = 0; j < tiles.Count; j++)
                 {
@@ -284,6 +284,7 @@ public class MapBuilder : MonoBehaviour
         correctiveRotationY = 0;
         directions.Clear();
         difficultLevel = 5;
+        randomDirectionRange = 10;
         buildCycle = 0;
         lastAmountOfHoles = 0;
         lastHandrailWas = 2;

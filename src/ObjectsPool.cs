@@ -214,6 +214,7 @@ public class ObjectsPool : MonoBehaviour
 
         if(!ruby.gameObject.active)
             ruby.gameObject.SetActive(true);
+        ruby.GetComponent<Collider>().enabled = true;
 
         rubies.Enqueue(ruby);
 

@@ -199,6 +199,8 @@ public class Player : MonoBehaviour
 
     private IEnumerator moveRuby(Transform transform)
     {
+        // A flying ruby is no longer hit, so it is collected once.
+        transform.GetComponent<Collider>().enabled = false;
         _audio.onGotCoin();
         Vector3 startScreenPos = Camera.main.WorldToScreenPoint(transform.position);
         // Moves the ruby toward the score on screen until it reaches the score's x. A fall cancels

@@ -33,6 +33,8 @@ public class inputControll : MonoBehaviour
             {
                 case State.MENU:
                     break;
+                // A press while resuming is the start of a swipe that ends in GAME.
+                case State.ANIMATION_TRANSACTION:
                 case State.GAME:
 
                     onTouchDown();

@@ -139,6 +139,15 @@ public class GameTests
         s.Wait(3);
         Assert.Equal("3", s.score.text);
         Assert.Equal(new[] { "gotCoin", "gotCoin", "gotCoin" }, s.audio.played);
+
+        // Jumping through the line meets two rubies; the one hit again as it flies off counts once.
+        s = Begin(2);
+        s.Tap();
+        WaitUntilZ(s, 4.1f);
+        s.Swipe("up");
+        s.Wait(3);
+        Assert.Equal("2", s.score.text);
+        Assert.Equal(new[] { "gotCoin", "gotCoin" }, s.audio.played);
     }
 
     [Fact]
@@ -196,12 +205,14 @@ public class GameTests
         Scene s = Begin(2);
         s.Tap();
         WaitUntilZ(s, 12);
-        s.Pause();
+        Engine.Send("OnApplicationPause", true);
+        Assert.False(s.audio.isPlaying);
+        Engine.Send("OnApplicationPause", false);
+        Assert.True(s.audio.isPlaying);
         float z = s.player.transform.position.z;
         s.Wait(1);
         Assert.Equal(z, s.player.transform.position.z);
         Assert.Equal("3", s.finalScore.text);
-        Assert.False(s.audio.isPlaying);
         s.Tap();
         s.Wait(0.45f);
         Assert.Equal(z, s.player.transform.position.z);

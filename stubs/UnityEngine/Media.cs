@@ -25,10 +25,13 @@ namespace UnityEngine
         public readonly List<string> played = new List<string>();
 
         public bool isPlaying { get; private set; }
+        bool paused;
 
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
-        public void Pause() => isPlaying = false;
+        public void Play() => (isPlaying, paused) = (true, false);
+        public void Stop() => (isPlaying, paused) = (false, false);
+        public void Pause() => (isPlaying, paused) = (false, paused || isPlaying);
+        /// <summary>Plays again only what Pause stopped.</summary>
+        public void UnPause() => (isPlaying, paused) = (isPlaying || paused, false);
         public void PlayOneShot(AudioClip clip) => played.Add(clip.name);
     }
 

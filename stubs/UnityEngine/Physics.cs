@@ -16,14 +16,14 @@ namespace UnityEngine
 
         public static bool Linecast(Vector3 start, Vector3 end, int layerMask) => Cast(start, end, layerMask, out _);
 
-        /// <summary>The nearest box, on the mask's layers, that the segment enters, among active objects.</summary>
+        /// <summary>The nearest enabled box, on the mask's layers, that the segment enters, among active objects.</summary>
         static bool Cast(Vector3 start, Vector3 end, int layerMask, out RaycastHit hitInfo)
         {
             hitInfo = default;
             double nearest = 2;
             foreach (Collider c in Engine.components.OfType<Collider>())
             {
-                if ((layerMask & 1 << c.gameObject.layer) == 0 || !c.gameObject.activeInHierarchy)
+                if ((layerMask & 1 << c.gameObject.layer) == 0 || !c.enabled || !c.gameObject.activeInHierarchy)
                     continue;
                 double t = c.Enter(start, end);
                 if (t >= 0 && t < nearest)
@@ -41,6 +41,7 @@ namespace UnityEngine
     {
         public Vector3 center;
         public Vector3 size = new Vector3(1, 1, 1);
+        public bool enabled { get; set; } = true;
 
         /// <summary>
         /// Where the segment enters the box, 0 at start and 1 at end, or -1 when it misses it or
