@@ -54,7 +54,7 @@ public class GameTests
     }
 
     [Fact]
-    public void Job01_TapStartsTheRunAndTheCameraFollowsPastZeroOnEveryHeading()
+    public void TapStartsTheRunAndTheCameraFollowsPastZeroOnEveryHeading()
     {
         Scene s = Begin(5);
         Transform camera = Camera.main.transform;
@@ -78,7 +78,7 @@ public class GameTests
     }
 
     [Fact]
-    public void Job02_TenStraightTilesFromMinusSevenThenLegsTurnAheadOfThePlayer()
+    public void TenStraightTilesFromMinusSevenThenLegsTurnAheadOfThePlayer()
     {
         Scene s = Begin(18);
         for (int z = -7; z <= 2; z++)
@@ -91,7 +91,7 @@ public class GameTests
     }
 
     [Fact]
-    public void Job03_PassedTileFallsWithParticlesAndReturnsToThePoolASecondLater()
+    public void PassedTileFallsWithParticlesAndReturnsToThePoolASecondLater()
     {
         Scene s = Begin(2);
         Tile tile = Scene.Under(0, -7).parent.GetComponent<Tile>();
@@ -108,7 +108,7 @@ public class GameTests
     }
 
     [Fact]
-    public void Job04_SwipesChangeLaneAndJumpAndATapTurnsAtTheQueuedPoint()
+    public void SwipesChangeLaneAndJumpAndATapTurnsAtTheQueuedPoint()
     {
         Scene s = Begin(2);
         s.Tap();
@@ -130,7 +130,7 @@ public class GameTests
     }
 
     [Fact]
-    public void Job05_RubiesMetOnTheRoadFlyToTheScore()
+    public void RubiesMetOnTheRoadFlyToTheScore()
     {
         Scene s = Begin(2);
         s.Tap();
@@ -151,7 +151,7 @@ public class GameTests
     }
 
     [Fact]
-    public void Job06_RunningIntoAHumpEndsTheRun()
+    public void RunningIntoAHumpEndsTheRun()
     {
         Scene s = Begin(5);
         s.Tap();
@@ -163,7 +163,7 @@ public class GameTests
     }
 
     [Fact]
-    public void Job07_GameOverShowsTheScoresThenResetsASecondLaterWithAnAd()
+    public void GameOverShowsTheScoresThenResetsASecondLaterWithAnAd()
     {
         Scene s = Begin(2);
         StringWriter console = new StringWriter();
@@ -183,7 +183,7 @@ public class GameTests
     }
 
     [Fact]
-    public void Job08_ATapAfterGameOverBringsTheMenuBackAndTheNextStartsARun()
+    public void ATapAfterGameOverBringsTheMenuBackAndTheNextStartsARun()
     {
         Scene s = Begin(2);
         s.Tap();
@@ -200,7 +200,7 @@ public class GameTests
     }
 
     [Fact]
-    public void Job09_PauseStopsTheRunAndATapResumesItHalfASecondLater()
+    public void PauseStopsTheRunAndATapResumesItHalfASecondLater()
     {
         Scene s = Begin(2);
         s.Tap();
@@ -222,7 +222,7 @@ public class GameTests
     }
 
     [Fact]
-    public void Job10_TheBackKeyQuitsTheGame()
+    public void TheBackKeyQuitsTheGame()
     {
         Scene s = Begin(2);
         Assert.False(Application.quitRequested);
@@ -231,7 +231,7 @@ public class GameTests
     }
 
     [Fact]
-    public void Job11_TheAdNetworkIsSetUpForInterstitialsAtStart()
+    public void TheAdNetworkIsSetUpForInterstitialsAtStart()
     {
         typeof(Appodeal).GetField("client", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         Begin(2);
@@ -239,7 +239,7 @@ public class GameTests
     }
 
     [Fact]
-    public void Job12_MusicFromTheStartStopsOnGameOverWithItsSound()
+    public void MusicFromTheStartStopsOnGameOverWithItsSound()
     {
         Scene s = Begin(2);
         Assert.True(s.audio.isPlaying);
