@@ -116,11 +116,11 @@ public class ObjectsPool : MonoBehaviour
         }
     }
 
-    private IEnumerator rotateRuby(Transform transform)
+    private IEnumerator rotateRuby(Transform ruby)
     {
         while (true)
         {
-            transform.Rotate(Vector3.up * 45 * Time.deltaTime);
+            ruby.Rotate(Vector3.up * 45 * Time.deltaTime);
             yield return null;
         }
     }
@@ -223,13 +223,13 @@ public class ObjectsPool : MonoBehaviour
 
     internal Transform getHandrail()
     {
-        Transform transform = handrails.Dequeue();
+        Transform handrail = handrails.Dequeue();
 
-        if (!transform.gameObject.active)
-            transform.gameObject.SetActive(true);
+        if (!handrail.gameObject.active)
+            handrail.gameObject.SetActive(true);
 
-        handrails.Enqueue(transform);
-        return transform;
+        handrails.Enqueue(handrail);
+        return handrail;
     }
 
     internal void reset()

@@ -197,12 +197,12 @@ public class Player : MonoBehaviour
         ad.showAd();
     }
 
-    private IEnumerator moveRuby(Transform transform)
+    private IEnumerator moveRuby(Transform ruby)
     {
         // A flying ruby is no longer hit, so it is collected once.
-        transform.GetComponent<Collider>().enabled = false;
+        ruby.GetComponent<Collider>().enabled = false;
         _audio.onGotCoin();
-        Vector3 startScreenPos = Camera.main.WorldToScreenPoint(transform.position);
+        Vector3 startScreenPos = Camera.main.WorldToScreenPoint(ruby.position);
         // Moves the ruby toward the score on screen until it reaches the score's x. A fall cancels
         // it, and then no score is added.
         while (startScreenPos.x < scoreScreenPosition.x - 1)
@@ -211,10 +211,10 @@ public class Player : MonoBehaviour
                 yield break;
 
             startScreenPos = Vector3.Lerp(startScreenPos, scoreScreenPosition, RUBY_SMOOTHTIME);
-            transform.position = Camera.main.ScreenToWorldPoint(startScreenPos);
+            ruby.position = Camera.main.ScreenToWorldPoint(startScreenPos);
             yield return null;
         }
-        transform.gameObject.SetActive(false);
+        ruby.gameObject.SetActive(false);
         UI.addScore();
     }
 
@@ -235,19 +235,19 @@ public class Player : MonoBehaviour
             playerAnimator.SetTrigger("idle");
         }
     }
-    private IEnumerator rotateSkate(Transform transform)
+    private IEnumerator rotateSkate(Transform skate)
     {
         while (isGrounded)
         {
-            if (transform.localRotation != skateSlidingRotation && !isFalling)
+            if (skate.localRotation != skateSlidingRotation && !isFalling)
             {
-                transform.localRotation = Quaternion.RotateTowards(transform.localRotation, skateSlidingRotation, SKATE_ROT_MAX_DELTA * Time.deltaTime);
+                skate.localRotation = Quaternion.RotateTowards(skate.localRotation, skateSlidingRotation, SKATE_ROT_MAX_DELTA * Time.deltaTime);
             }
             yield return null;
         }
-        while (transform.localRotation != startSkateRotation && !isFalling)
+        while (skate.localRotation != startSkateRotation && !isFalling)
         {
-            transform.localRotation = Quaternion.RotateTowards(transform.localRotation, startSkateRotation, SKATE_ROT_MAX_DELTA * Time.deltaTime);
+            skate.localRotation = Quaternion.RotateTowards(skate.localRotation, startSkateRotation, SKATE_ROT_MAX_DELTA * Time.deltaTime);
             yield return null;
         }
     }
@@ -316,25 +316,25 @@ public class Player : MonoBehaviour
     /// Pushes the hump down while the player stays on it. Leaving it stops this, and it then stays
     /// part-way down. Fully pressed, it gives a ruby and drops one more unit.
     /// </summary>
-    private IEnumerator moveDown(Transform transform)
+    private IEnumerator moveDown(Transform hump)
     {
-        while (transform.position.y > -0.666f)
+        while (hump.position.y > -0.666f)
         {
             if (!isGrounded || hit.collider.GetInstanceID() != currentHumpID)
             {
                 isGrounded = false;
                 yield break;
             }
-            transform.position -= Vector3.up * humpMoveDownSpeed * Time.deltaTime;
+            hump.position -= Vector3.up * humpMoveDownSpeed * Time.deltaTime;
             yield return null;
         }
         ParticleSystem particle = GameController.instance.pool.dust;
         particle.Play();
-        particle.transform.position = transform.position;
+        particle.transform.position = hump.position;
         Transform ruby = GameController.instance.pool.getRuby();
-        ruby.position = transform.position + Vector3.up;
+        ruby.position = hump.position + Vector3.up;
         StartCoroutine(moveRuby(ruby));
-        transform.position -= Vector3.up * 1;
+        hump.position -= Vector3.up * 1;
     }
 
     internal void prepareToIntro()

@@ -71,16 +71,16 @@ public class Tile : MonoBehaviour {
 	/// </summary>
 	/// <param name="_transform">Spot on the Tile to place the hump</param>
 	private IEnumerator makeHump(Transform _transform){
-		Transform tile = GameController.instance.pool.getHump();  // grab a hump from the pool
-		tile.position = _transform.position;  // each Transform contains a position, angle, scale
-		tile.eulerAngles = Vector3.zero;
-		StartCoroutine (inheritTransform (tile, _transform));  // attach the hump to the spot on the current Tile
+		Transform hump = GameController.instance.pool.getHump();  // grab a hump from the pool
+		hump.position = _transform.position;  // each Transform contains a position, angle, scale
+		hump.eulerAngles = Vector3.zero;
+		StartCoroutine (inheritTransform (hump, _transform));  // attach the hump to the spot on the current Tile
 		// The hump stops rising at a random height between half a unit and just below the spot, so
 		// the obstacles vary in height.
 		float range = Random.Range(-0.5f, -0.02f);
 		// Rising one unit per second keeps the speed independent of frame rate.
-		while (tile.position.y < range) {
-			tile.position += Vector3.up * Time.deltaTime;
+		while (hump.position.y < range) {
+			hump.position += Vector3.up * Time.deltaTime;
 			yield return null;
 		}
 	}
