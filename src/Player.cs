@@ -168,7 +168,7 @@ public class Player : MonoBehaviour
         UI.changeState();
         UI.setFinalScore(true);
         StartCoroutine(restartGame());
-        input.setState(3);
+        input.setState(inputControll.State.ANIMATION_TRANSACTION);
     }
 
     /// <summary>
@@ -179,7 +179,7 @@ public class Player : MonoBehaviour
     {
         yield return new WaitForSeconds(1);
         transform.eulerAngles = Vector3.zero;
-        input.setState(2);
+        input.setState(inputControll.State.OVER);
         mapBuilder.restart();
         prepareToIntro();
         triggerFallIsSet = false;

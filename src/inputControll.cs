@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class inputControll : MonoBehaviour
 {
-    private enum State
+    internal enum State
     {
         MENU,
         GAME,
@@ -99,9 +99,9 @@ public class inputControll : MonoBehaviour
         player.handleInput(direction);
     }
 
-	internal void setState(int state)
+	internal void setState(State state)
 	{
-		currentState = (State)state;
+		currentState = state;
 	}
 
     #if UNITY_ANDROID || UNITY_IOS
